@@ -735,7 +735,7 @@ internal static class NoGlowExpanded
         var orderedGear = GetVanillaGear().OrderBy(entry => GearSorting.BiomeOrder(entry.Category)).ToArray();
         var definitions = orderedGear.Select(item => new ConfigDefinition(GearSorting.ConfigSection(item.Category), item.Key));
         ConfigMigration.MoveGearSettings(oldConfig, config, definitions, logger);
-        ConfigMigration.RemoveCheatSword(config);
+        ConfigMigration.RemoveCheatSword(oldConfig);
         foreach (var item in orderedGear) BindGear(config, item.Prefab, item.Key, item.Token, item.Name, item.Category);
         _vanillaGearBound = true;
         // An Apply that ran before binding returned early, so it is run again now.

@@ -343,10 +343,10 @@ namespace Valravex.NoGlowExpanded
                 {
                     ++uncategorized;
                 }
-                // Any result other than NoSupportedEffects counts as linked, but only Created
+                // Any result other than NoSupportedEffects counts as linked, but only Added
                 // counts as new. Repeated runs that only relink existing settings therefore log
                 // nothing unless the counts change.
-                if (result == NoGlowExpanded.ArmoryRegistration.Created)
+                if (result == NoGlowExpanded.ArmoryRegistration.Added)
                 {
                     ++created;
                 }
