@@ -79,7 +79,7 @@ void Item(string name, params string[] effects)
 Item("SwordDyrnwyn", "glow:attach/default:SwordDyrnwyn_mat", "flicker:attach/Point Light", "fire:attach/flames", "particles:fx_ItemSparkles", "fire:attach/UpgraderGlow");
 Item("SwordIronFire", "glow:attach/Viking_Sword (1):SwordIronFire_mat", "flicker:attach/Point Light", "fire:attach/flames");
 Item("DragonTear", "light:Point Light", "particles:flare", "particles:smoke_expl", "particles:pixel flakes", "particles:glow");
-Item("CryptKey", "particles:.", "particles:sparks", "light:Point Light");
+Item("CryptKey", "particles:", "particles:sparks", "light:Point Light");
 Item("StaffShield", "glow:attach/default:StaffShield_mat", "light:attach/Point Light", "particles:attach/bubbles");
 Item("SwordMistwalker", "light:attach/Point Light", "particles:attach/UpgraderGlow");
 Item("CapeFeather", "particles:attach_skin/feathers", "particles:attach_skin/UpgraderGlow");

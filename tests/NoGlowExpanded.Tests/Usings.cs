@@ -1,1 +1,4 @@
+global using System;
+global using System.IO;
+global using System.Linq;
 global using Xunit;
