@@ -13,11 +13,13 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase { }
 
-    public sealed class ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+    public sealed class ConfigDescription
     {
-        public string Description { get; } = description;
-        public AcceptableValueBase? AcceptableValues { get; } = acceptableValues;
-        public object[] Tags { get; } = tags;
+        /// <summary>acceptableValues restricts a value in BepInEx; no caller here passes one.</summary>
+        public ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags) => (Description, Tags) = (description, tags);
+
+        public string Description { get; }
+        public object[] Tags { get; }
     }
 
     public abstract class ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)

@@ -32,7 +32,6 @@ namespace BepInEx
 
     public sealed class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; } = null!;
         public BaseUnityPlugin Instance { get; internal set; } = null!;
     }
 
@@ -90,7 +89,7 @@ namespace BepInEx.Bootstrap
                     return;
                 }
                 log.LogInfo($"Loading [{metadata.Name} {metadata.Version}]");
-                var info = PluginInfos[guid] = new PluginInfo { Metadata = metadata };
+                var info = PluginInfos[guid] = new PluginInfo();
                 info.Instance = (BaseUnityPlugin)ManagerObject.AddComponent(plugins[guid]);
             }
             foreach (var guid in plugins.Keys.OrderBy(guid => guid, StringComparer.Ordinal)) Load(guid);

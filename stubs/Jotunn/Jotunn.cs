@@ -11,10 +11,12 @@ using UnityEngine;
 
 namespace Jotunn.Entities
 {
-    public class CustomItem(GameObject itemPrefab, bool fixReference)
+    public class CustomItem
     {
-        public GameObject ItemPrefab { get; } = itemPrefab;
-        public bool FixReference { get; } = fixReference;
+        /// <summary>fixReference asks Jotunn to fix references to the game's assets; the stand-in has none to fix.</summary>
+        public CustomItem(GameObject itemPrefab, bool fixReference) => ItemPrefab = itemPrefab;
+
+        public GameObject ItemPrefab { get; }
         /// <summary>The plugin that added the item.</summary>
         public BepInPlugin SourceMod { get; internal set; } = null!;
     }

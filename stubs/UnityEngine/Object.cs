@@ -140,8 +140,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         internal Component Clone() => (Component)MemberwiseClone();
     }
 
@@ -150,7 +148,7 @@ namespace UnityEngine
         private Transform? _parent;
         internal readonly List<Transform> children = new();
 
-        public Transform parent { get => _parent!; set => SetParent(value); }
+        public Transform parent => _parent!;
 
         public void SetParent(Transform? parent)
         {
