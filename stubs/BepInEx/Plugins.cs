@@ -102,12 +102,10 @@ namespace BepInEx.Logging
     /// <summary>Prints each line to standard output with its level and source, as BepInEx's console does.</summary>
     public class ManualLogSource(string sourceName)
     {
-        public string SourceName { get; } = sourceName;
-
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
 
-        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+        private void Log(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
     }
 }
