@@ -108,7 +108,7 @@ Node(playerPrefab, "RightHand");
 GameObject? player = null;
 Localization.instance.AddWord("item_sword_dyrnwyn", "Dyrnwyn");
 
-var entryLine = new Regex(@"^(\S+) \[([^\]]+)\] (.+?)(?: [=|] (.*))?$");
+var entryLine = new Regex(@"^(\S+) \[([^\]]+)\] (.+?)(?: [=|] ?(.*))?$");
 ConfigEntryBase Entry(string text, out string? value)
 {
     var match = entryLine.Match(text);

@@ -123,6 +123,8 @@ public sealed class GearTests : IDisposable
         Assert.DoesNotContain("SwordCheat", File.ReadAllText(_game.Config("NoGlowExpanded")));
         Assert.Equal("KeepOriginalEffects", _game.Saved(VanillaGear, "Ashlands", "SwordDyrnwyn"));
         Assert.Equal("SuppressLight", _game.Saved(VanillaGear, "Deep North", "Frost Orbs Staff"));
+        Assert.Null(_game.Saved("NoGlowExpanded", "Ashlands", "SwordDyrnwyn"));
+        Assert.Null(_game.Saved("NoGlowExpanded", "Deep North", "Frost Orbs Staff"));
         Assert.Contains("Moved 2 gear setting(s) from NoGlowExpanded.cfg to NoGlowExpanded.VanillaGear.cfg.", output[0]);
         Assert.Contains("light attach/Point Light: on", output[2]);
         Assert.Contains("light attach/Point Light: off", output[3]);
@@ -137,6 +139,7 @@ public sealed class GearTests : IDisposable
         Assert.Equal("CryptKey", _game.Saved("NoGlowExpanded", "Custom Prefabs", "Suppress world light"));
         Assert.Null(_game.Saved("NoGlowExpanded", "Extra gear effects", "DisableLights"));
         Assert.Equal("SuppressLight", _game.Saved(VanillaGear, "Ashlands", "SwordDyrnwyn"));
+        Assert.Null(_game.Saved("NoGlowExpanded", "Ashlands", "SwordDyrnwyn"));
         Assert.DoesNotContain("Moved", output[0]);
     }
 

@@ -42,18 +42,23 @@ internal static class ConfigMigration
     }
 
     /// <summary>
-    /// Copies each gear setting that the old config still holds unbound into the new config,
-    /// unless the new config already has a value for it. The old config keeps its copy.
+    /// Moves each gear setting that the old config still holds unbound into the new config,
+    /// unless the new config already has a value for it. The old entry is dropped either way.
     /// </summary>
     internal static void MoveGearSettings(ConfigFile oldConfig, ConfigFile config, IEnumerable<ConfigDefinition> definitions, ManualLogSource logger)
     {
         var oldValues = OrphanedEntries(oldConfig);
         var newValues = OrphanedEntries(config);
         int moved = 0;
+        bool changed = false;
         foreach (var definition in definitions)
-            if (oldValues.TryGetValue(definition, out string? value) && newValues.TryAdd(definition, value)) moved++;
+        {
+            if (!oldValues.Remove(definition, out string? value)) continue;
+            changed = true;
+            if (newValues.TryAdd(definition, value)) moved++;
+        }
+        if (changed) oldConfig.Save();
         if (moved == 0) return;
-        oldConfig.Save();
         config.Save();
         logger.LogInfo($"Moved {moved} gear setting(s) from {Path.GetFileName(oldConfig.ConfigFilePath)} to {Path.GetFileName(config.ConfigFilePath)}.");
     }
