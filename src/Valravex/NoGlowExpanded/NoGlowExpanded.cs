@@ -189,7 +189,7 @@ internal static class NoGlowExpanded
     /// "$item_crossbow_bloodlightning_gold", while Atgeir yields
     /// "$item_atgeir_gold_bloodlightning".
     /// </summary>
-    private static readonly (string ArmoryBase, string Name, string Item, bool FrostFireGoldFirst, bool BloodLightningGoldFirst)[] DeepNorthVariants =
+    private static readonly (string ArmoryBase, string Name, string Item, bool FrostFireGoldLast, bool BloodLightningGoldLast)[] DeepNorthVariants =
     [
         ("Atgeir", "Atgeir", "atgeir", false, false), ("Axe", "Axe", "axe", false, false), ("Battleaxe", "Greataxe", "axe2h", false, false), ("Bow", "Bow", "bow", false, false), ("Crossbow", "Crossbow", "crossbow", true, true), ("Fist", "Knucklechains", "fistweapon", true, false), ("Knife", "Dagger", "knife", false, false), ("Mace", "Mace", "mace", false, false), ("Sledge", "Sledge", "mace2h", false, false), ("Spear", "Spear", "spear", false, false), ("THSword", "Greatsword", "sword2h", false, false),
     ];
@@ -198,12 +198,12 @@ internal static class NoGlowExpanded
     {
         foreach (var gear in VanillaGear) yield return gear;
         // Adds a Thunderblood and a Frostfire entry per base, so the 11 bases add 22 entries.
-        foreach (var (baseName, name, item, frostFireGoldFirst, bloodLightningGoldFirst) in DeepNorthVariants)
+        foreach (var (baseName, name, item, frostFireGoldLast, bloodLightningGoldLast) in DeepNorthVariants)
         {
             string thunder = baseName + "Gold_BloodLightning", frost = baseName + "Gold_FrostFire";
-            string prefix = bloodLightningGoldFirst ? "bloodlightning_gold" : "gold_bloodlightning";
-            string frostRune = frostFireGoldFirst ? "frostfire_gold" : "gold_frostfire";
-            yield return (thunder, thunder, $"$item_{item}_{prefix}", "Thunderblood " + name, "Deep North - Thunderblood");
+            string thunderRune = bloodLightningGoldLast ? "bloodlightning_gold" : "gold_bloodlightning";
+            string frostRune = frostFireGoldLast ? "frostfire_gold" : "gold_frostfire";
+            yield return (thunder, thunder, $"$item_{item}_{thunderRune}", "Thunderblood " + name, "Deep North - Thunderblood");
             yield return (frost, frost, $"$item_{item}_{frostRune}", "Frostfire " + name, "Deep North - Frostfire");
         }
     }

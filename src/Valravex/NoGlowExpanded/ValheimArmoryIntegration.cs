@@ -178,7 +178,7 @@ namespace Valravex.NoGlowExpanded
             ("VASwordFader", "Dreadfire Sword", "Ashlands - Weapons", "Sword"),
             ("VADual_VASwordFader", "Dual Dreadfire Sword", "Ashlands - Weapons", "Sword"),
             ("VADual_SwordDyrnwyn", "Dual Dyrnwyn", "Ashlands - Weapons", "Sword"),
-            ("VADual_SwordNiedhogg", "Dual NidhöGg", "Ashlands - Weapons", "Sword"),
+            ("VADual_SwordNiedhogg", "Dual Nidhögg", "Ashlands - Weapons", "Sword"),
 
             // Set Gear updates
             ("VAMeteorAtgeir_blood", "Flametal Blood Atgeir", "Ashlands - Blood", "Atgeir"),
