@@ -189,7 +189,7 @@ internal static class NoGlowExpanded
     /// "$item_crossbow_bloodlightning_gold", while Atgeir yields
     /// "$item_atgeir_gold_bloodlightning".
     /// </summary>
-    private static readonly (string ArmoryBase, string Name, string Item, bool FrostFireGoldLast, bool BloodLightningGoldLast)[] DeepNorthVariants =
+    private static readonly (string Family, string Name, string Item, bool FrostFireGoldLast, bool BloodLightningGoldLast)[] DeepNorthVariants =
     [
         ("Atgeir", "Atgeir", "atgeir", false, false), ("Axe", "Axe", "axe", false, false), ("Battleaxe", "Greataxe", "axe2h", false, false), ("Bow", "Bow", "bow", false, false), ("Crossbow", "Crossbow", "crossbow", true, true), ("Fist", "Knucklechains", "fistweapon", true, false), ("Knife", "Dagger", "knife", false, false), ("Mace", "Mace", "mace", false, false), ("Sledge", "Sledge", "mace2h", false, false), ("Spear", "Spear", "spear", false, false), ("THSword", "Greatsword", "sword2h", false, false),
     ];
@@ -197,10 +197,10 @@ internal static class NoGlowExpanded
     private static IEnumerable<(string Prefab, string Key, string Token, string Name, string Category)> GetVanillaGear()
     {
         foreach (var gear in VanillaGear) yield return gear;
-        // Adds a Thunderblood and a Frostfire entry per base, so the 11 bases add 22 entries.
-        foreach (var (baseName, name, item, frostFireGoldLast, bloodLightningGoldLast) in DeepNorthVariants)
+        // Adds a Thunderblood and a Frostfire entry per family, so the 11 families add 22 entries.
+        foreach (var (family, name, item, frostFireGoldLast, bloodLightningGoldLast) in DeepNorthVariants)
         {
-            string thunder = baseName + "Gold_BloodLightning", frost = baseName + "Gold_FrostFire";
+            string thunder = family + "Gold_BloodLightning", frost = family + "Gold_FrostFire";
             string thunderRune = bloodLightningGoldLast ? "bloodlightning_gold" : "gold_bloodlightning";
             string frostRune = frostFireGoldLast ? "frostfire_gold" : "gold_frostfire";
             yield return (thunder, thunder, $"$item_{item}_{thunderRune}", "Thunderblood " + name, "Deep North - Thunderblood");
