@@ -11,9 +11,6 @@ using UnityEngine;
 
 namespace Valravex.NoGlowExpanded
 {
-    // ==========================================
-    // VALHEIM ARMORY INTEGRATION
-    // ==========================================
     [BepInPlugin("NoGlowExpanded.ValheimArmory", "No Glow Expanded - Valheim Armory", "1.1.1")]
     [BepInDependency("NoGlowExpanded", BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency(ArmoryGuid, BepInDependency.DependencyFlags.SoftDependency)]
@@ -180,7 +177,7 @@ namespace Valravex.NoGlowExpanded
             ("VADual_SwordDyrnwyn", "Dual Dyrnwyn", "Ashlands - Weapons", "Sword"),
             ("VADual_SwordNiedhogg", "Dual Nidhögg", "Ashlands - Weapons", "Sword"),
 
-            // Set Gear updates
+            // Ashlands set gear
             ("VAMeteorAtgeir_blood", "Flametal Blood Atgeir", "Ashlands - Blood", "Atgeir"),
             ("VAFlametal_Axe_Blood", "Flametal Blood Axe", "Ashlands - Blood", "Axe"),
             ("VAdagger_meteor_2h_blood", "Assassin's Blood Knives", "Ashlands - Blood", "Knife"),
@@ -292,7 +289,7 @@ namespace Valravex.NoGlowExpanded
                 // A catalog entry whose weapon has been renamed or removed is skipped;
                 // it does not stop the remaining catalog entries or generated entries from
                 // registering.
-                bool generated = (biome == Uncategorized);
+                bool generated = biome == Uncategorized;
 
                 GameObject prefabObject = objects?.GetItemPrefab(prefab);
                 // A generated entry whose prefab is not in the ObjectDB is dropped before
