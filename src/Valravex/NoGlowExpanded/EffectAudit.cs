@@ -34,7 +34,7 @@ internal static class EffectAudit
 
     private static void Audit()
     {
-        foreach (string name in _auditPrefabs.Value.Split(',').Select(name => name.Trim()).Where(name => name.Length > 0).Distinct())
+        foreach (string name in NoGlowExpanded.ReadNames(_auditPrefabs.Value))
         {
             var prefab = PrefabManager.Instance.GetPrefab(name) ?? ObjectDB.instance?.GetItemPrefab(name);
             if (!prefab)

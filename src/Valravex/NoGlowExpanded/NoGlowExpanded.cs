@@ -699,7 +699,7 @@ internal static class NoGlowExpanded
     /// <summary>
     /// Splits on commas, trims, drops empties and is case-sensitive. "a, b,,a" gives {a, b}.
     /// </summary>
-    private static HashSet<string> ReadNames(string value)
+    internal static HashSet<string> ReadNames(string value)
     {
         var result = new HashSet<string>(StringComparer.Ordinal);
         foreach (string name in value.Split(','))
